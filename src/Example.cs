@@ -5,8 +5,6 @@ using System.Collections.Concurrent;
 using System.Numerics;
 using Reloaded.Memory.Pointers;
 using System.Threading.Tasks;
-using Heroes.SDK.Definitions.Structures.System;
-using Reloaded.Memory.Sources;
 using SonicHeroesMod;
 
 namespace CrowdControl
@@ -778,7 +776,7 @@ namespace CrowdControl
         {
             // Reads a 4-byte int at a fixed absolute address in the game process.
             // CurrentRingsWrite must use the same address and the same int type.
-            Reloaded.Memory.Sources.Memory.Instance.Read((IntPtr)0x9DD70C, out int CurrentRingsHex);
+            Reloaded.Memory.Memory.Instance.Read((nuint)0x9DD70C, out int CurrentRingsHex);
             return CurrentRingsHex;
         }
 
@@ -786,13 +784,13 @@ namespace CrowdControl
         public static void CurrentRingsWrite(int Temp)
         {
             // Writes the full 4-byte int at the address CurrentRings reads.
-            Reloaded.Memory.Sources.Memory.Instance.Write((IntPtr)0x9DD70C, Temp);
+            Reloaded.Memory.Memory.Instance.Write((nuint)0x9DD70C, Temp);
         }
 
         public static float CurrentTeamBlast()
         {
             // Read as a 4-byte float. FullTeamBlast compares it against 100.
-            Reloaded.Memory.Sources.Memory.Instance.Read((IntPtr)0x9DD72C, out float CurrentTeamBlast);
+            Reloaded.Memory.Memory.Instance.Read((nuint)0x9DD72C, out float CurrentTeamBlast);
             return CurrentTeamBlast;
         }
 
@@ -800,7 +798,7 @@ namespace CrowdControl
         {
             // Writes a float to the same address CurrentTeamBlast reads; the two addresses and
             // types must stay in step.
-            Reloaded.Memory.Sources.Memory.Instance.Write((IntPtr)0x9DD72C, Temp);
+            Reloaded.Memory.Memory.Instance.Write((nuint)0x9DD72C, Temp);
         }
         #endregion
     }
