@@ -518,9 +518,12 @@ namespace CrowdControl
                             Console.WriteLine("Gravity Speed =  {0}", bini1.Physics.GravitationalPull);
                             Console.WriteLine("Gravity Power =  {0}", bini2.Physics.GravitationalPull);
                             Console.WriteLine("Gravity Fly =  {0}", bini3.Physics.GravitationalPull);
-                            // With the default GravMod, a pull of 0.3 becomes 0.2. The modified
-                            // values only go into Program here; the players' own pull is not
-                            // written.
+                            // The current pulls are stored for Program to restore. With the
+                            // default GravMod, a pull of 0.3 becomes 0.2. Both go into Program
+                            // here; the players' own pull is written by Program each frame.
+                            Program.CurGravitySpeed = bini1.Physics.GravitationalPull;
+                            Program.CurGravityFly = bini3.Physics.GravitationalPull;
+                            Program.CurGravityPower = bini2.Physics.GravitationalPull;
                             Program.ModGravitySpeed = bini1.Physics.GravitationalPull / GravMod;
                             Program.ModGravityFly = bini3.Physics.GravitationalPull / GravMod;
                             Program.ModGravityPower = bini2.Physics.GravitationalPull / GravMod;

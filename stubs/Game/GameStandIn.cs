@@ -1,6 +1,7 @@
 // Stand-in for the game and the mod loader, which these machines lack. It boots a playable level,
-// creates and starts the mod as the loader does, then runs 60 frames a second until Ctrl+C, moving
-// each player by its velocity and printing the game state once a second when it has changed.
+// creates and starts the mod as the loader does, then runs 60 frames a second until Ctrl+C: each
+// frame moves each player by its velocity and then runs the mod's frame, and once a second the game
+// state is printed when it has changed.
 using System;
 using System.Diagnostics;
 using System.Text;
@@ -20,7 +21,8 @@ namespace Game
             };
 
             Heroes.SDK.API.State.Boot();
-            new SonicHeroesMod.Program().Start();
+            var mod = new SonicHeroesMod.Program();
+            mod.Start();
             Console.WriteLine("Game stand-in running in a level; Ctrl+C ends it.");
 
             var clock = Stopwatch.StartNew();
@@ -33,6 +35,7 @@ namespace Game
                     ref var player = ref entry.AsReference();
                     player.Position += player.Velocity;
                 }
+                mod.OnFrame();
                 frame++;
                 if (frame % 60 == 0)
                 {
