@@ -2,7 +2,6 @@
 // machines lack. It holds only the members that the mod and its tests call: the live player and
 // team state in plain memory, the game state, and one page mapped at the game's address for the
 // values that the mod reads and writes there directly.
-using System;
 using System.Numerics;
 
 namespace Heroes.SDK.Definitions.Enums
