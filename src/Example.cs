@@ -76,7 +76,6 @@ namespace CrowdControl
                 {
 
                     case "FullTeamBlast":
-                        ref var fullstTPL = ref Heroes.SDK.API.Player.PlayerTop[0].AsReference();
                         // Retry when the meter is already at or above 100, the value this effect
                         // treats as full.
                         if (IsInHeroesGame() && CurrentTeamBlast() < 100F)
@@ -90,7 +89,6 @@ namespace CrowdControl
                         }
                         break;
                     case "Add10Rings":
-                        ref var tddST5 = ref Heroes.SDK.API.Player.PlayerTop[0].AsReference();
                         if (IsInHeroesGame())
                         {
                             // There is no upper bound on the ring count here; each request adds
@@ -105,7 +103,6 @@ namespace CrowdControl
                         break;
 
                     case "RemoveRings":
-                        ref var tddST6 = ref Heroes.SDK.API.Player.PlayerTop[0].AsReference();
                         // With zero rings there is nothing to remove, so the request is retried
                         // instead of reported as done.
                         if (IsInHeroesGame() && CurrentRings() > 0)
@@ -121,7 +118,6 @@ namespace CrowdControl
                         break;
 
                     case "ChangeToFly":
-                        ref var tddST = ref Heroes.SDK.API.Player.PlayerTop[0].AsReference();
                         // A formation cannot be selected while its character is banished.
                         if (IsInHeroesGame() && Program.FlyWasBanished == false)
                         {
@@ -138,7 +134,6 @@ namespace CrowdControl
                         break;
 
                     case "ChangeToSpeed":
-                        ref var tddST2 = ref Heroes.SDK.API.Player.PlayerTop[0].AsReference();
                         if (IsInHeroesGame() && Program.SpeedWasBanished == false)
                         {
                             ref var bbb1 = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
@@ -154,7 +149,6 @@ namespace CrowdControl
                         break;
 
                     case "ChangeToPower":
-                        ref var tddST3 = ref Heroes.SDK.API.Player.PlayerTop[0].AsReference();
                         if (IsInHeroesGame() && Program.PowerWasBanished == false)
                         {
                             ref var bbb2 = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
@@ -371,12 +365,10 @@ namespace CrowdControl
                         }
                         break;
                     case "SizeBig":
-                        ref var pds = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
                         // While IsDoingSize is set, both size effects are retried, so only one
                         // size change runs at a time.
                         if (IsInHeroesGame() && Program.IsDoingSize == false)
                         {
-                            ref var pdss = ref Heroes.SDK.API.Player.PlayerTop[0].AsReference();
                             // Only the target scale and the flags in Program are set here. This
                             // handler never writes the player's size itself. 3.5 is the big scale
                             // and 0.3 the small one.
@@ -393,10 +385,8 @@ namespace CrowdControl
                         }
                         break;
                     case "SizeSmall":
-                        ref var pds4a = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
                         if (IsInHeroesGame() && Program.IsDoingSize == false)
                         {
-                            ref var pdss = ref Heroes.SDK.API.Player.PlayerTop[0].AsReference();
                             Program.ThisSize = new System.Numerics.Vector3(.3f, .3f, .3f);
                             Console.WriteLine("Set Player Size Small");
                             Program.IsDoingSize = true;
@@ -411,7 +401,6 @@ namespace CrowdControl
                         break;
 
                     case "Slap":
-                        ref var pds5 = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
                         // Pushes are refused while the current leader is in one of the actions
                         // IsBusyAction lists, such as grinding, being hurt or dead.
                         if (IsInHeroesGame() && IsBusyAction() == false)
@@ -436,7 +425,6 @@ namespace CrowdControl
                         }
                         break;
                     case "Shove":
-                        ref var pds6 = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
                         if (IsInHeroesGame() && IsBusyAction() == false)
 
                         {
@@ -460,7 +448,6 @@ namespace CrowdControl
                         break;
 
                     case "Reverse":
-                        ref var pds7 = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
                         if (IsInHeroesGame() && IsBusyAction() == false)
                         {
 
@@ -480,7 +467,6 @@ namespace CrowdControl
                         }
                         break;
                     case "Stop":
-                        ref var pds8 = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
                         // StopTimer must be 0, so a running stop is never restarted or overlapped.
                         if (IsInHeroesGame() && Program.StopTimer == 0 && IsBusyAction() == false)
                         {
@@ -507,7 +493,6 @@ namespace CrowdControl
                         }
                         break;
                     case "LowGrav":
-                        ref var pds9 = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
                         // LowGrav and HighGrav share GravTimer, so while either is active, both
                         // are retried.
                         if (IsInHeroesGame() && Program.GravTimer == 0)
@@ -537,7 +522,6 @@ namespace CrowdControl
                         }
                         break;
                     case "HighGrav":
-                        ref var pds10 = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
                         if (IsInHeroesGame() && Program.GravTimer == 0)
                         {
                             ref var bini1 = ref Heroes.SDK.API.Player.PlayerTop[0].AsReference();
