@@ -121,8 +121,8 @@ namespace CrowdControl
                         // A formation cannot be selected while its character is banished.
                         if (IsInHeroesGame() && Program.FlyWasBanished == false)
                         {
-                            ref var tddST1 = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
-                            tddST1.Formation = Heroes.SDK.Definitions.Structures.Player.TeamTopComponents.Formation.Flight;
+                            ref var team = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
+                            team.Formation = Heroes.SDK.Definitions.Structures.Player.TeamTopComponents.Formation.Flight;
                             Console.WriteLine("Switched Formation to Fly");
                             Respond(request, SimpleTCPClient.EffectResult.Success).Forget();
                         }
@@ -136,8 +136,8 @@ namespace CrowdControl
                     case "ChangeToSpeed":
                         if (IsInHeroesGame() && Program.SpeedWasBanished == false)
                         {
-                            ref var bbb1 = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
-                            bbb1.Formation = Heroes.SDK.Definitions.Structures.Player.TeamTopComponents.Formation.Speed;
+                            ref var team = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
+                            team.Formation = Heroes.SDK.Definitions.Structures.Player.TeamTopComponents.Formation.Speed;
                             Console.WriteLine("Switched Formation to Speed");
                             Respond(request, SimpleTCPClient.EffectResult.Success).Forget();
                         }
@@ -151,8 +151,8 @@ namespace CrowdControl
                     case "ChangeToPower":
                         if (IsInHeroesGame() && Program.PowerWasBanished == false)
                         {
-                            ref var bbb2 = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
-                            bbb2.Formation = Heroes.SDK.Definitions.Structures.Player.TeamTopComponents.Formation.Power;
+                            ref var team = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
+                            team.Formation = Heroes.SDK.Definitions.Structures.Player.TeamTopComponents.Formation.Power;
                             Console.WriteLine("Switched Formation to Power");
                             Respond(request, SimpleTCPClient.EffectResult.Success).Forget();
                         }
@@ -256,11 +256,11 @@ namespace CrowdControl
                         break;
 
                     case "TakeSpeed":
-                        ref var pds1 = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
+                        ref var takeSpeedTeam = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
                         // A level of 0 is retried, so the level never drops below zero.
-                        if (IsInHeroesGame() && pds1.SpeedLevel > 0)
+                        if (IsInHeroesGame() && takeSpeedTeam.SpeedLevel > 0)
                         {
-                            pds1.SpeedLevel--;
+                            takeSpeedTeam.SpeedLevel--;
                             Console.WriteLine("Removed a Speed Level!");
                             Respond(request, SimpleTCPClient.EffectResult.Success).Forget();
                         }
@@ -272,10 +272,10 @@ namespace CrowdControl
                         break;
 
                     case "TakePower":
-                        ref var pds3 = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
-                        if (IsInHeroesGame() && pds3.PowerLevel > 0)
+                        ref var takePowerTeam = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
+                        if (IsInHeroesGame() && takePowerTeam.PowerLevel > 0)
                         {
-                            pds3.PowerLevel--;
+                            takePowerTeam.PowerLevel--;
                             Console.WriteLine("Remvoed a Power Level!");
                             Respond(request, SimpleTCPClient.EffectResult.Success).Forget();
                         }
@@ -286,10 +286,10 @@ namespace CrowdControl
                         }
                         break;
                     case "TakeFly":
-                        ref var pds4 = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
-                        if (IsInHeroesGame() && pds4.FlyLevel > 0)
+                        ref var takeFlyTeam = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
+                        if (IsInHeroesGame() && takeFlyTeam.FlyLevel > 0)
                         {
-                            pds4.FlyLevel--;
+                            takeFlyTeam.FlyLevel--;
                             Console.WriteLine("Removed a FlyLevel Level!");
                             Respond(request, SimpleTCPClient.EffectResult.Success).Forget();
                         }
@@ -302,14 +302,14 @@ namespace CrowdControl
 
 
                     case "GrantMAX":
-                        ref var aab = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
+                        ref var grantMaxTeam = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
                         // Only the speed level is checked. If speed is below 3, all three levels
                         // are set to 3, whatever fly and power were.
-                        if (IsInHeroesGame() && aab.SpeedLevel < 3)
+                        if (IsInHeroesGame() && grantMaxTeam.SpeedLevel < 3)
                         {
-                            aab.SpeedLevel = 3;
-                            aab.FlyLevel = 3;
-                            aab.PowerLevel = 3;
+                            grantMaxTeam.SpeedLevel = 3;
+                            grantMaxTeam.FlyLevel = 3;
+                            grantMaxTeam.PowerLevel = 3;
                             Console.WriteLine("Granted ALL Max Levels!");
                             Respond(request, SimpleTCPClient.EffectResult.Success).Forget();
                         }
@@ -320,12 +320,12 @@ namespace CrowdControl
                         }
                         break;
                     case "GrantSpeed":
-                        ref var pds1a = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
+                        ref var grantSpeedTeam = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
                         // Levels are capped at 3. At the cap the grant is retried instead of
                         // incremented.
-                        if (IsInHeroesGame() && pds1a.SpeedLevel < 3)
+                        if (IsInHeroesGame() && grantSpeedTeam.SpeedLevel < 3)
                         {
-                            pds1a.SpeedLevel++;
+                            grantSpeedTeam.SpeedLevel++;
                             Console.WriteLine("Granted a Speed Level!");
                             Respond(request, SimpleTCPClient.EffectResult.Success).Forget();
                         }
@@ -337,10 +337,10 @@ namespace CrowdControl
                         break;
 
                     case "GrantPower":
-                        ref var pds2 = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
-                        if (IsInHeroesGame() && pds2.PowerLevel < 3)
+                        ref var grantPowerTeam = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
+                        if (IsInHeroesGame() && grantPowerTeam.PowerLevel < 3)
                         {
-                            pds2.PowerLevel++;
+                            grantPowerTeam.PowerLevel++;
                             Console.WriteLine("Granted a GrantPower Level!");
                             Respond(request, SimpleTCPClient.EffectResult.Success).Forget();
                         }
@@ -351,10 +351,10 @@ namespace CrowdControl
                         }
                         break;
                     case "GrantFly":
-                        ref var pds3a = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
-                        if (IsInHeroesGame()  && pds3a.FlyLevel < 3)
+                        ref var grantFlyTeam = ref Heroes.SDK.API.Player.TeamTop[0].AsReference();
+                        if (IsInHeroesGame()  && grantFlyTeam.FlyLevel < 3)
                         {
-                            pds3a.FlyLevel++;
+                            grantFlyTeam.FlyLevel++;
                             Console.WriteLine("Granted a FlyLevel Level!");
                             Respond(request, SimpleTCPClient.EffectResult.Success).Forget();
                         }
