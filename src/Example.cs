@@ -763,29 +763,29 @@ namespace CrowdControl
         {
             // Reads a 4-byte int at a fixed absolute address in the game process.
             // CurrentRingsWrite must use the same address and the same int type.
-            Reloaded.Memory.Memory.Instance.Read((nuint)0x9DD70C, out int CurrentRingsHex);
-            return CurrentRingsHex;
+            Reloaded.Memory.Memory.Instance.Read((nuint)0x9DD70C, out int rings);
+            return rings;
         }
 
         // To set the ring count, uses the Memory library so can be replaced with you own call if wanted
-        public static void CurrentRingsWrite(int Temp)
+        public static void CurrentRingsWrite(int rings)
         {
             // Writes the full 4-byte int at the address CurrentRings reads.
-            Reloaded.Memory.Memory.Instance.Write((nuint)0x9DD70C, Temp);
+            Reloaded.Memory.Memory.Instance.Write((nuint)0x9DD70C, rings);
         }
 
         public static float CurrentTeamBlast()
         {
             // Read as a 4-byte float. FullTeamBlast compares it against 100.
-            Reloaded.Memory.Memory.Instance.Read((nuint)0x9DD72C, out float CurrentTeamBlast);
-            return CurrentTeamBlast;
+            Reloaded.Memory.Memory.Instance.Read((nuint)0x9DD72C, out float teamBlast);
+            return teamBlast;
         }
 
-        public static void CurrentTeamBlastWrite(float Temp)
+        public static void CurrentTeamBlastWrite(float teamBlast)
         {
             // Writes a float to the same address CurrentTeamBlast reads; the two addresses and
             // types must stay in step.
-            Reloaded.Memory.Memory.Instance.Write((nuint)0x9DD72C, Temp);
+            Reloaded.Memory.Memory.Instance.Write((nuint)0x9DD72C, teamBlast);
         }
         #endregion
     }
