@@ -763,7 +763,7 @@ namespace CrowdControl
         {
             // Reads a 4-byte int at a fixed absolute address in the game process.
             // CurrentRingsWrite must use the same address and the same int type.
-            Reloaded.Memory.Memory.Instance.Read((nuint)0x9DD70C, out int rings);
+            Reloaded.Memory.Memory.Instance.Read(0x9DD70C, out int rings);
             return rings;
         }
 
@@ -771,13 +771,13 @@ namespace CrowdControl
         public static void CurrentRingsWrite(int rings)
         {
             // Writes the full 4-byte int at the address CurrentRings reads.
-            Reloaded.Memory.Memory.Instance.Write((nuint)0x9DD70C, rings);
+            Reloaded.Memory.Memory.Instance.Write(0x9DD70C, rings);
         }
 
         public static float CurrentTeamBlast()
         {
             // Read as a 4-byte float. FullTeamBlast compares it against 100.
-            Reloaded.Memory.Memory.Instance.Read((nuint)0x9DD72C, out float teamBlast);
+            Reloaded.Memory.Memory.Instance.Read(0x9DD72C, out float teamBlast);
             return teamBlast;
         }
 
@@ -785,7 +785,7 @@ namespace CrowdControl
         {
             // Writes a float to the same address CurrentTeamBlast reads; the two addresses and
             // types must stay in step.
-            Reloaded.Memory.Memory.Instance.Write((nuint)0x9DD72C, teamBlast);
+            Reloaded.Memory.Memory.Instance.Write(0x9DD72C, teamBlast);
         }
         #endregion
     }
