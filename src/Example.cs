@@ -591,9 +591,8 @@ namespace CrowdControl
         /// </summary>
         public static bool IsBusyAction()
         {
-            var copy = Heroes.SDK.API.Player.TeamTop;
             // A formation value other than these three matches no case and is treated as not busy.
-            switch (copy[0].AsReference().Formation)
+            switch (Heroes.SDK.API.Player.TeamTop[0].AsReference().Formation)
             {
                 case Heroes.SDK.Definitions.Structures.Player.TeamTopComponents.Formation.Speed:
                     ref var isBusyTK1a = ref Heroes.SDK.API.Player.PlayerTop[0].AsReference();
